@@ -359,7 +359,7 @@ public class Player : NetworkBehaviour
 
         MatchMaker.instance.GetMyMatch(matchID).colors[colorNumber] = true;
 
-        playerGameStats.Networkcolor = colorsTable[colorNumber];
+        playerGameStats.color = colorsTable[colorNumber];
         ChangeColorImageUI(colorsTable[colorNumber]);
     }
 

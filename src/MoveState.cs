@@ -1,0 +1,1 @@
+public enum MoveState { Move, AttackMove, Patrol, Attack }
