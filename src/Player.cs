@@ -438,8 +438,8 @@ public class Player : NetworkBehaviour
 
     void ChangeUIPlayerName(string oldNickname, string newNickname)
     {
-        if (playerLobbyUI) {
-            playerLobbyUI.GetComponent<UIPlayer>().nickname.text = nickname;
+        if (myUIPrefab) {
+            myUIPrefab.nickname.text = nickname;
         }
     }
 

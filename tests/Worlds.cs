@@ -16,7 +16,16 @@ public abstract class Worlds {
 
     protected static T On<T>(World world, Func<T> func) => world.Run(func);
     protected static void On(World world, Action action) => world.Run(action);
-    protected static bool Until(Func<bool> done, float seconds = 30f) => Game.RunUntil(done, seconds);
+    /// <summary>Steps until the condition holds, at most the given simulated seconds; paced, each frame
+    /// waits 5 ms of real time, so that the start countdown's Task.Delay ends within the bound.</summary>
+    protected static bool Until(Func<bool> done, float seconds = 30f, bool paced = true) {
+        for (float t = 0; t < seconds; t += World.deltaTime) {
+            if (done()) return true;
+            Step();
+            if (paced) System.Threading.Thread.Sleep(5);
+        }
+        return done();
+    }
     protected static void Step(int frames = 1) => Game.Step(frames);
 
     /// <summary>A private field of the game's code, as the inspector shows it.</summary>

@@ -30,6 +30,8 @@ namespace UnityEngine {
 
         public static void DontDestroyOnLoad(Object target) => ((target as Component)?.gameObject ?? (GameObject)target).MoveTo(World.current.dontDestroy);
 
+        public static T[] FindObjectsOfType<T>() where T : Object => World.current.Objects().SelectMany(go => go.components).OfType<T>().ToArray();
+
         public static T Instantiate<T>(T original) where T : Object => Clone(original, null, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, position, rotation);
