@@ -47,4 +47,22 @@ public class StartTests : Worlds {
             Assert.NotNull(MatchMaker.instance);
         });
     }
+
+    [Fact] // job 21
+    public void VolumeFollowsTheSliderAndMusicMutes() {
+        Connect();
+        On(a, () => {
+            Assert.Equal(0.5f, AudioListener.volume);
+            Find<UnityEngine.UI.Slider>("VolumeSlider").value = 0.2f;
+            Assert.Equal(0.2f, AudioListener.volume);
+            SoundManager.instance.MuteMusic();
+            Player.localPlayer.ExitToMenu();
+        });
+        Assert.Equal(1f, On(b, () => AudioListener.volume) * 2);
+        Step(3);
+        On(a, () => {
+            Assert.Single(Object.FindObjectsOfType<SoundManager>());
+            Assert.True(Get<AudioSource>(SoundManager.instance, "music").mute);
+        });
+    }
 }
