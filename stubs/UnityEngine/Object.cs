@@ -74,7 +74,7 @@ namespace UnityEngine {
         internal static IEnumerable<FieldInfo> SerializedFields(Type type) {
             for (var t = type; t != typeof(Component) && t != null; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)))) yield return f;
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)))) yield return f;
         }
 
         static object Map(object value, Dictionary<Object, Object> map) {
