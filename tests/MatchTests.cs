@@ -198,4 +198,41 @@ public class MatchTests : Worlds {
         Step(5);
         Assert.Equal(-90f, Y());
     }
+
+    [Fact] // job 13
+    public void UnitAndGeneratorLimitsPlayTheirAnimations() {
+        Match();
+        Buy(a, KeyCode.Q, 1, "Team_1");
+        On(a, () => {
+            PlayerGameStats.localInstance.gemsAmout = 10000;
+            var units = Get<System.Collections.Generic.List<UnitControl>>(Controller, "unitsList");
+            units.AddRange(Enumerable.Repeat(units[0], 149));
+            HudManager.instance.SpawnUnit(0);
+            Assert.True(HudManager.instance.unitLimitAnim.isPlaying);
+        });
+        for (int i = 2; i <= 10; i++) {
+            On(a, () => HudManager.instance.SpawnGenerator());
+            Assert.True(Until(() => On(a, () => Get<Generator[]>(Controller, "generatos").Count(g => g)) == i));
+        }
+        Press(a, KeyCode.G);
+        On(a, () => Assert.Equal((10000 - 900, true), (Gems, HudManager.instance.generatorLimtAnim.isPlaying)));
+    }
+
+    [Fact] // job 17
+    public void CapturePointsRiseForTheCapturerAndFallForTheOwner() {
+        Match();
+        On(server, () => {
+            var stats = Object.FindObjectsOfType<PlayerGameStats>().OrderBy(p => p.tag).ToArray();
+            var generator = Object.FindObjectsOfType<CaptureGenerator>()[0];
+            float Points() => Get<float>(generator, "capturePoints");
+            generator.CmdAddCapturePoints(60f, "Team_1", Game.colors[0], stats[0]);
+            generator.CmdAddCapturePoints(20f, "Team_2", Game.colors[1], stats[1]);
+            Assert.Equal(40f, Points());
+            generator.CmdAddCapturePoints(60f, "Team_1", Game.colors[0], stats[0]);
+            Assert.Equal((0f, stats[0]), (Points(), Get<PlayerGameStats>(generator, "owner")));
+            generator.CmdAddCapturePoints(30f, "Team_2", Game.colors[1], stats[1]);
+            generator.CmdAddCapturePoints(50f, "Team_1", Game.colors[0], stats[0]);
+            Assert.Equal(0f, Points());
+        });
+    }
 }
