@@ -13,7 +13,6 @@ namespace UnityEngine {
 
     public static class Time {
         public static float deltaTime => World.deltaTime;
-        public static float time => World.current.time;
     }
 
     public enum KeyCode { None, Return, KeypadEnter, UpArrow, DownArrow, LeftShift, LeftAlt, Alpha1, Alpha2, Alpha3, A, E, G, P, Q, R, S, W, Mouse0, Mouse1, Mouse2 }
@@ -43,7 +42,6 @@ namespace UnityEngine {
     public static class Debug {
         public static void Log(object message) => Write(message?.ToString());
         public static void LogWarning(object message) => Write("Warning: " + message);
-        public static void LogError(object message) => Write("Error: " + message);
         public static void LogException(Exception e) => Write($"Exception: {e.GetType().Name}: {e.Message}\n{e.StackTrace}");
         static void Write(string text) {
             if (World.current != null) World.current.Log(text);

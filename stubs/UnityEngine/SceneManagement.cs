@@ -19,7 +19,6 @@ namespace UnityEngine.SceneManagement {
 
     public static class SceneManager {
         static World World => UnityEngine.World.current;
-        public static int sceneCount => World.scenes.Count;
 
         public static void LoadScene(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex);
 
