@@ -11,8 +11,11 @@ public class RulesTests : Worlds {
         maker = On(server, () => new GameObject("MatchMaker").AddComponent<MatchMaker>());
     }
 
-    static Player NewPlayer(int index = 0, string tag = "Team_1", string match = "") => new GameObject("Player") { tag = tag }
-        .AddComponent<Player>().With(p => { p.playerIndex = index; p.matchID = match; });
+    static Player NewPlayer(int index = 0, string tag = "Team_1", string match = "") {
+        var player = new GameObject("Player") { tag = tag }.AddComponent<Player>();
+        (player.playerIndex, player.matchID) = (index, match);
+        return player;
+    }
 
     [Fact]
     public void HostRefusesATakenId() => On(server, () => {
@@ -71,8 +74,4 @@ public class RulesTests : Worlds {
         Assert.Equal("ABCDE".ToGuid(), "ABCDE".ToGuid());
         Assert.NotEqual("ABCDE".ToGuid(), "ABCDF".ToGuid());
     });
-}
-
-static class With_ {
-    public static T With<T>(this T value, System.Action<T> set) { set(value); return value; }
 }
