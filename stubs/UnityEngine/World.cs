@@ -93,15 +93,16 @@ namespace UnityEngine {
         public void Step() => Run(() => {
             if (quit) return;
             input.Begin();
-            StartAll();
+            StartAll(Components());
             var messages = inbox.ToArray();
             inbox.Clear();
             foreach (var message in messages) Try(message);
             while (posted.TryDequeue(out var continuation)) Try(continuation);
-            StartAll();
-            foreach (var c in Components()) if (c is MonoBehaviour mb && mb.isActiveAndEnabled) mb.Send("Update");
-            foreach (var c in Components()) c.Tick();
-            Triggers();
+            var components = Components();
+            StartAll(components);
+            foreach (var c in components) if (c is MonoBehaviour mb && mb.isActiveAndEnabled) mb.Send("Update");
+            foreach (var c in components) c.Tick();
+            Triggers(components);
             Try(lateUpdate);
             time += deltaTime;
             frame++;
@@ -114,16 +115,16 @@ namespace UnityEngine {
             }
         });
 
-        void StartAll() {
-            foreach (var c in Components())
+        void StartAll(List<Component> components) {
+            foreach (var c in components)
                 if (c is MonoBehaviour mb && !mb.started && mb.isActiveAndEnabled && !mb.destroyed) {
                     mb.started = true;
                     mb.Send("Start");
                 }
         }
 
-        void Triggers() {
-            var colliders = Components().OfType<Collider2D>().Where(c => c.enabled).ToList();
+        void Triggers(List<Component> components) {
+            var colliders = components.OfType<Collider2D>().Where(c => c.enabled).ToList();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++) {
                     Collider2D a = colliders[i], b = colliders[j];
