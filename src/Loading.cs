@@ -31,8 +31,8 @@ public class Loading : MonoBehaviour {
 
     IEnumerator LoadingAnim() {
         int _piecesAmout = 0;
-        while (GetComponent<Animation>().isPlaying) {
-            loadingCircle.transform.GetChild(_piecesAmout).GetComponent<Animation>().Play();
+        while (true) {
+            if (GetComponent<Animation>().isPlaying) loadingCircle.transform.GetChild(_piecesAmout).GetComponent<Animation>().Play();
             yield return new WaitForSeconds(0.1f);
             _piecesAmout = (++_piecesAmout >= loadingCircle.transform.childCount) ? 0 : _piecesAmout;
         }

@@ -1,5 +1,6 @@
 using Mirror;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -66,19 +67,16 @@ public class MatchMaker : NetworkBehaviour
                         return (false, "There is no more room in lobby");
                     }
 
-                    matches[i].players.Add(_player);
-
-                    // Counts up from 1 while each listed player's index matches and stops at the
-                    // first gap. Existing indices 1 and 3 give the newcomer 2.
+                    // Counts up from 1 through the other players' indices in ascending order, so the
+                    // newcomer gets the lowest free one. Existing indices 1 and 3 give the newcomer 2.
                     _playerIndex = 1;
                     
-                    foreach (GameObject player in matches[i].players)
+                    foreach (GameObject player in matches[i].players.OrderBy(player => player.GetComponent<Player>().playerIndex))
                     {
-                        if (player.GetComponent<Player>().playerIndex != _playerIndex) break;
-
-                        _playerIndex++;
+                        if (player.GetComponent<Player>().playerIndex == _playerIndex) _playerIndex++;
                     }
 
+                    matches[i].players.Add(_player);
                     break;
                 }
             }

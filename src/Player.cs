@@ -119,10 +119,10 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdJoinGame(string _matchID, Player _player) 
     {
-        matchID = _matchID;
         (bool success, string error) = MatchMaker.instance.JoinGame(_matchID, gameObject, out int newPlayerIndex);
         if (success)
         {
+            matchID = _matchID;
             Debug.Log("<color=green>Game joined successed</color>");
             _player.playerIndex = newPlayerIndex;
             SetPlayerColor(_player, _matchID);
@@ -142,7 +142,7 @@ public class Player : NetworkBehaviour
     void TargetJoinGame(bool success, string _matchID, int _playerIndex, int _teamID, string _errorMessage)
     {
         playerIndex = _playerIndex;
-        matchID = _matchID;
+        if (success) matchID = _matchID;
         teamID = _teamID;
         tag = $"Team_{teamID}";
         matchHost = false;

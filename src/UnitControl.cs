@@ -160,7 +160,6 @@ public class UnitControl : NetworkBehaviour {
                 break;
             case MoveState.Patrol:
                 SetUpPatrol(_clickPoint);
-                lineRenderer.SetPositions(patrolPoints);
                 MarkUnit(true);
                 break;
             case MoveState.Attack:
@@ -286,7 +285,7 @@ public class UnitControl : NetworkBehaviour {
         markedCircle.enabled = _setUp;
         patrolLine.enabled = _setUp;
         if (unitState == MoveState.Patrol) {
-            Vector3[] _points = patrolPoints;
+            Vector3[] _points = (Vector3[])patrolPoints.Clone();
             _points[0].z = _points[1].z = 1;
             patrolLine.SetPositions(_points);
         }

@@ -22,6 +22,11 @@ public class LobbyTests : Worlds {
             Assert.True(circle.GetChild(0).GetComponent<Animation>().isPlaying);
             Assert.False(circle.GetChild(3).GetComponent<Animation>().isPlaying);
         });
+        Assert.True(Until(() => On(a, () => GameObject.Find("JoinButton") != null)));
+        Step(50);
+        On(a, () => GameObject.Find("MainMenu").GetComponent<MainMenu>().JoinServer());
+        Step(50);
+        On(a, () => Assert.Contains(GameObject.Find("LoadingCircle").transform.Cast<Transform>(), piece => piece.GetComponent<Animation>().isPlaying));
     }
 
     [Fact] // job 4
@@ -74,6 +79,7 @@ public class LobbyTests : Worlds {
         }
         Join(b, "ZZZZZ");
         Assert.True(Until(() => On(b, Info) == "Couldn't find a match with this Match ID"));
+        Step(100);
         var match = Host(a);
         Join(b, match.ToLower());
         Assert.True(Until(() => Entries(a) == 2 && Entries(b) == 2));
@@ -88,6 +94,10 @@ public class LobbyTests : Worlds {
         Assert.True(Until(() => On(others[2], Info) == "There is no more room in lobby"));
         Assert.Equal(4, Entries(a));
         Assert.Equal(0, Entries(others[2]));
+        On(others[2], () => Player.localPlayer.ExitToMenu());
+        Assert.True(Until(() => Connected(others[2])));
+        Step(150);
+        Assert.False(Logged(server, "Exception"));
     }
 
     [Fact] // job 7

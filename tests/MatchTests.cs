@@ -109,9 +109,13 @@ public class MatchTests : Worlds {
         Press(a, KeyCode.A);
         On(a, () => Assert.Equal((MoveState.AttackMove, Get<Texture2D>(Controller, "cursorRed")), (Get<MoveState>(Controller, "moveState"), Cursor.texture)));
         Press(a, KeyCode.P);
+        Vector3[][] HPLines() => Units(a, "Team_1").Select(u => Get<LineRenderer>(u, "lineRenderer").positions.ToArray()).ToArray();
+        var hpLines = HPLines();
         Drag(a, new Vector3(0, 10), new Vector3(0, 10), KeyCode.Mouse1);
         Assert.True(Until(() => Units(a, "Team_1").All(u => u.transform.position.y < 11)));
         Assert.True(Until(() => Units(a, "Team_1").All(u => u.transform.position.y > 19)));
+        Assert.All(Units(a, "Team_1").Concat(Units(b, "Team_1")), u => Assert.Equal(0f, u.transform.position.z));
+        Assert.Equal(hpLines, HPLines());
         On(a, () => HudManager.instance.StopUnits());
         Step(30);
         var stopped = Units(b, "Team_1").Select(u => u.transform.position).ToArray();

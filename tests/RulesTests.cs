@@ -26,14 +26,18 @@ public class RulesTests : Worlds {
     });
 
     [Fact]
-    public void JoinRefusesUnknownLockedAndFullMatchesAndFillsIndexGaps() => On(server, () => {
+    public void JoinRefusesUnknownLockedAndFullMatchesAndGivesTheLowestFreeIndex() => On(server, () => {
         Assert.Equal((false, "Couldn't find a match with this Match ID"), maker.JoinGame("NOPE1", NewPlayer().gameObject, out _));
-        maker.HostGame("ABCDE", NewPlayer(1).gameObject, out _);
-        maker.GetMyMatch("ABCDE").players.Add(NewPlayer(3).gameObject);
-        Assert.True(maker.JoinGame("ABCDE", NewPlayer().gameObject, out int index).Item1);
-        Assert.Equal(2, index);
-        maker.JoinGame("ABCDE", NewPlayer(4).gameObject, out _);
-        Assert.Equal((false, "There is no more room in lobby"), maker.JoinGame("ABCDE", NewPlayer().gameObject, out _));
+        var p = Enumerable.Range(0, 6).Select(_ => NewPlayer()).ToArray();
+        maker.HostGame("ABCDE", p[0].gameObject, out p[0].playerIndex);
+        int Join(int n) { maker.JoinGame("ABCDE", p[n].gameObject, out int index); return p[n].playerIndex = index; }
+        Assert.Equal((2, 3, 4), (Join(1), Join(2), Join(3)));
+        Assert.Equal((false, "There is no more room in lobby"), maker.JoinGame("ABCDE", p[4].gameObject, out _));
+        maker.PlayerDisconnected(p[3], "ABCDE");
+        Assert.Equal(4, Join(3));
+        maker.PlayerDisconnected(p[3], "ABCDE");
+        maker.PlayerDisconnected(p[1], "ABCDE");
+        Assert.Equal((2, 4), (Join(4), Join(5)));
         maker.LockMatch("ABCDE");
         Assert.Equal((false, "Game has already started"), maker.JoinGame("ABCDE", NewPlayer().gameObject, out _));
     });
