@@ -71,9 +71,9 @@ public class MatchMaker : NetworkBehaviour
                     // newcomer gets the lowest free one. Existing indices 1 and 3 give the newcomer 2.
                     _playerIndex = 1;
                     
-                    foreach (GameObject player in matches[i].players.OrderBy(player => player.GetComponent<Player>().playerIndex))
+                    foreach (int index in matches[i].players.Select(player => player.GetComponent<Player>().playerIndex).OrderBy(index => index))
                     {
-                        if (player.GetComponent<Player>().playerIndex == _playerIndex) _playerIndex++;
+                        if (index == _playerIndex) _playerIndex++;
                     }
 
                     matches[i].players.Add(_player);
