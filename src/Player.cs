@@ -79,9 +79,9 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdHostGame(string _matchID, Player _player)
     {
-        matchID = _matchID;
         if (MatchMaker.instance.HostGame(_matchID, gameObject, out int newPlayerIndex))
         {
+            matchID = _matchID;
             Debug.Log("<color=green>Game hosted successed</color>");
             networkMatch.matchId = _matchID.ToGuid();    //it gets this match ID from the server to know wichi geme should be sync.
             _player.playerIndex = newPlayerIndex;
@@ -101,7 +101,7 @@ public class Player : NetworkBehaviour
     void TargetHostGame(bool success, string _matchID, int _playerIndex, int _teamID)
     {
         playerIndex = _playerIndex;
-        matchID = _matchID;
+        if (success) matchID = _matchID;
         teamID = _teamID;
         tag = $"Team_{teamID}";
         matchHost = true;

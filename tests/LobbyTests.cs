@@ -68,6 +68,12 @@ public class LobbyTests : Worlds {
         });
         Assert.True(Until(() => On(b, () => Get<GameObject>(LobbyUI.instance, "buttons").activeSelf)));
         Assert.Equal(1, On(server, () => MatchMaker.instance.matches.Count));
+        Assert.Equal("", MatchID(b));
+        Assert.Equal(new[] { "", id }, On(server, () => Object.FindObjectsOfType<Player>().Select(p => p.matchID).OrderBy(m => m).ToArray()));
+        Step(100);
+        Assert.False(Logged(b, "Exception"));
+        Assert.NotEqual(id, Host(b));
+        Assert.Equal(2, On(server, () => MatchMaker.instance.matches.Count));
     }
 
     [Fact] // job 6
