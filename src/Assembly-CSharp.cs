@@ -67,7 +67,7 @@ public class CaptureGenerator : Mirror.NetworkBehaviour {
         }
         RpcSetUpLineRenderer(capturePoints);
     }
-    [Mirror.Command(requiresAuthority = false)]
+    [Mirror.Server]
     private void CmdSetUpGenerator(UnityEngine.Color _col, PlayerGameStats _owner) {
         owner = _owner;
         capturePoints = 0f;
@@ -141,7 +141,7 @@ public class Damageable : Mirror.NetworkBehaviour {
     [Mirror.Command(requiresAuthority = false)]
     public void CmdTakeDamage(int _damage) {
         health = health - _damage;
-        if (health <= 0) {
+        if (health <= 0 && health + _damage > 0) {
             if (GetComponent<Headqueaters>()) {
                 GetComponent<Headqueaters>().LostHeadqueaters();
                 return;

@@ -79,6 +79,7 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdHostGame(string _matchID, Player _player)
     {
+        _player = this;    // the command acts on the sender's own player, whatever object it names
         if (MatchMaker.instance.HostGame(_matchID, gameObject, out int newPlayerIndex))
         {
             matchID = _matchID;
@@ -104,7 +105,7 @@ public class Player : NetworkBehaviour
         if (success) matchID = _matchID;
         teamID = _teamID;
         tag = $"Team_{teamID}";
-        matchHost = true;
+        matchHost = success;
         Debug.Log($"MatchID: {matchID} == {_matchID}");
         LobbyUI.instance.HostSuccess(success, _matchID);
     }
@@ -119,6 +120,7 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdJoinGame(string _matchID, Player _player) 
     {
+        _player = this;    // the command acts on the sender's own player, whatever object it names
         (bool success, string error) = MatchMaker.instance.JoinGame(_matchID, gameObject, out int newPlayerIndex);
         if (success)
         {
@@ -306,7 +308,7 @@ public class Player : NetworkBehaviour
 
         NetworkServer.Spawn(instance, connectionToClient);
 
-        SetUpPlayerControler(instance, _tag);
+        SetUpPlayerControler(instance, tag);    // the server's team tag, whatever the client sends
     }
 
     [ClientRpc]

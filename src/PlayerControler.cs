@@ -46,6 +46,7 @@ public class PlayerControler : NetworkBehaviour
 
     NetworkMatch networkMatch;
     int GeneratorsCounter;
+    bool generatorRequested;    // a generator's slot is known only when the server answers
 
     [SerializeField] GameObject unitPrefab;
     [SerializeField] private Unit[] unitTyp;
@@ -466,6 +467,9 @@ public class PlayerControler : NetworkBehaviour
 
     [Command] private void CmdSpawnUnit(int _unitID, Vector3 _position, Color _col, PlayerControler _pc, Player _player, string _tag)
     {
+        if (_unitID < 0 || _unitID >= unitTyp.Length) return;
+        // The sender's own controller, player, team and start position, whatever the command names.
+        _pc = this; _player = connectionToClient.identity.GetComponent<Player>(); _tag = _player.tag; _position = startPositions[_player.playerIndex - 1];
         GameObject _unit = Instantiate(unitPrefab, _position, Quaternion.identity);
         SceneManager.MoveGameObjectToScene(_unit, SceneManager.GetSceneByName("Match " + _player.matchID));
         _unit.GetComponent<NetworkMatch>().matchId = networkMatch.matchId;
@@ -491,6 +495,7 @@ public class PlayerControler : NetworkBehaviour
 
     [Command] private void CmdSpawnHeadqueater(Vector3 _position, Color _col, Player _player)
     {
+        _player = connectionToClient.identity.GetComponent<Player>(); _position = startPositions[_player.playerIndex - 1];
         GameObject _building = Instantiate(buildings[0], _position, Quaternion.identity);
         SceneManager.MoveGameObjectToScene(_building, SceneManager.GetSceneByName("Match " + _player.matchID));
         _building.GetComponent<NetworkMatch>().matchId = networkMatch.matchId;
@@ -531,11 +536,13 @@ public class PlayerControler : NetworkBehaviour
 
     public void SpawnGenerator()
     {
+        if (generatorRequested) return;
         if (!CheckGeneratorsLimt())
         {
             if(PlayerGameStats.localInstance.gemsAmout >= 100)
             {
                 PlayerGameStats.localInstance.gemsAmout -= 100;
+                generatorRequested = true;
                 CmdSpawnGenerator(SetGeneratorPosition(startPos), PlayerGameStats.localInstance.color, Player.localPlayer);
             }
             else
@@ -554,6 +561,7 @@ public class PlayerControler : NetworkBehaviour
 
     [Command] private void CmdSpawnGenerator(Vector3 _position, Color _col, Player _player)
     {
+        _player = connectionToClient.identity.GetComponent<Player>();
         GameObject _generator = Instantiate(buildings[1], _position, Quaternion.identity);
         SceneManager.MoveGameObjectToScene(_generator, SceneManager.GetSceneByName("Match " + _player.matchID));
         _generator.GetComponent<NetworkMatch>().matchId = networkMatch.matchId;
@@ -566,6 +574,7 @@ public class PlayerControler : NetworkBehaviour
     [TargetRpc] private void TargetSingInGenerator(GameObject _generator)
     {
         generatos[GeneratorsCounter] = _generator.GetComponent<Generator>();
+        generatorRequested = false;
     }
     [ClientRpc] private void RpcStepUpGenerator(GameObject _generator, Color _col, string _tag)
     {

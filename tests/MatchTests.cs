@@ -215,7 +215,7 @@ public class MatchTests : Worlds {
             Assert.True(HudManager.instance.unitLimitAnim.isPlaying);
         });
         for (int i = 2; i <= 10; i++) {
-            On(a, () => HudManager.instance.SpawnGenerator());
+            On(a, () => { HudManager.instance.SpawnGenerator(); HudManager.instance.SpawnGenerator(); }); // a second click before the reply buys nothing
             Assert.True(Until(() => On(a, () => Get<Generator[]>(Controller, "generatos").Count(g => g)) == i));
         }
         Press(a, KeyCode.G);

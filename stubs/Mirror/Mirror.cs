@@ -24,7 +24,7 @@ namespace Mirror {
     public class NetworkConnection {
         public readonly int connectionId;
         internal readonly World client;
-        internal NetworkIdentity identity;
+        public NetworkIdentity identity;
         internal readonly HashSet<NetworkIdentity> observing = new HashSet<NetworkIdentity>();
         internal NetworkConnection(int connectionId, World client) { this.connectionId = connectionId; this.client = client; }
 
