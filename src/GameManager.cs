@@ -1,0 +1,6 @@
+public class GameManager : UnityEngine.MonoBehaviour {
+    public static GameManager instance;
+    private void Awake() {
+        instance = this;
+    }
+}

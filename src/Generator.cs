@@ -1,0 +1,7 @@
+public class Generator : Mirror.NetworkBehaviour {
+    public void AddGems(int _gems) {
+        if (hasAuthority) {
+            PlayerGameStats.localInstance.gemsAmout += _gems;
+        }
+    }
+}
