@@ -1,14 +1,16 @@
-public class Building : UnityEngine.MonoBehaviour {
+using UnityEngine;
+
+public class Building : MonoBehaviour {
     public int health;
-    [UnityEngine.SerializeField] private UnityEngine.SpriteRenderer image;
-    [UnityEngine.SerializeField] private UnityEngine.SpriteRenderer letter;
-    [UnityEngine.SerializeField] private UnityEngine.SpriteRenderer letterMinimap;
-    public void SetUpBuilding(UnityEngine.Color _col, string _tag) {
+    [SerializeField] private SpriteRenderer image;
+    [SerializeField] private SpriteRenderer letter;
+    [SerializeField] private SpriteRenderer letterMinimap;
+    public void SetUpBuilding(Color _col, string _tag) {
         tag = _tag;
         image.color = _col;
         letter.color = _col;
         letterMinimap.color = _col;
-        UnityEngine.ParticleSystem.MainModule main = GetComponent<UnityEngine.ParticleSystem>().main;
+        ParticleSystem.MainModule main = GetComponent<ParticleSystem>().main;
         main.startColor = _col;
         GetComponent<Damageable>().SetUpHealth(health);
     }

@@ -1,8 +1,11 @@
-public class CaptureGenerator : Mirror.NetworkBehaviour {
-    [UnityEngine.SerializeField] private UnityEngine.LineRenderer captureLine;
-    [UnityEngine.SerializeField] private UnityEngine.SpriteRenderer image;
-    [UnityEngine.SerializeField] private UnityEngine.SpriteRenderer letter;
-    [UnityEngine.SerializeField] private UnityEngine.SpriteRenderer letterMinimap;
+using Mirror;
+using UnityEngine;
+
+public class CaptureGenerator : NetworkBehaviour {
+    [SerializeField] private LineRenderer captureLine;
+    [SerializeField] private SpriteRenderer image;
+    [SerializeField] private SpriteRenderer letter;
+    [SerializeField] private SpriteRenderer letterMinimap;
     private float capturePoints;
     private string caputringTeam;
     private PlayerGameStats owner;
@@ -11,8 +14,8 @@ public class CaptureGenerator : Mirror.NetworkBehaviour {
             owner.gemsAmout += _gems;
         }
     }
-    [Mirror.Command(requiresAuthority = false)]
-    public void CmdAddCapturePoints(float _points, string _tag, UnityEngine.Color _color, PlayerGameStats _owner) {
+    [Command(requiresAuthority = false)]
+    public void CmdAddCapturePoints(float _points, string _tag, Color _color, PlayerGameStats _owner) {
         if (capturePoints == 0f) {
             caputringTeam = _tag;
             RpcSetUpLineRendererColor(_color);
@@ -28,26 +31,26 @@ public class CaptureGenerator : Mirror.NetworkBehaviour {
         }
         RpcSetUpLineRenderer(capturePoints);
     }
-    [Mirror.Server]
-    private void CmdSetUpGenerator(UnityEngine.Color _col, PlayerGameStats _owner) {
+    [Server]
+    private void CmdSetUpGenerator(Color _col, PlayerGameStats _owner) {
         owner = _owner;
         capturePoints = 0f;
         RpcSetUpGenerator(_col, _owner);
         RpcSetUpLineRenderer(0f);
     }
-    [Mirror.ClientRpc]
-    private void RpcSetUpGenerator(UnityEngine.Color _col, PlayerGameStats _owner) {
+    [ClientRpc]
+    private void RpcSetUpGenerator(Color _col, PlayerGameStats _owner) {
         image.color = _col;
         letter.color = _col;
         letterMinimap.color = _col;
         owner = _owner;
     }
-    [Mirror.ClientRpc]
+    [ClientRpc]
     private void RpcSetUpLineRenderer(float _capturePoints) {
-        captureLine.SetPosition(1, new UnityEngine.Vector3(_capturePoints / 100f, 0f, 0f));
+        captureLine.SetPosition(1, new Vector3(_capturePoints / 100f, 0f, 0f));
     }
-    [Mirror.ClientRpc]
-    private void RpcSetUpLineRendererColor(UnityEngine.Color _color) {
+    [ClientRpc]
+    private void RpcSetUpLineRendererColor(Color _color) {
         captureLine.startColor = captureLine.endColor = _color;
     }
 }

@@ -1,16 +1,18 @@
-public class Clicker : UnityEngine.MonoBehaviour {
+using UnityEngine;
+
+public class Clicker : MonoBehaviour {
     public float alphaColor;
     private void Update() {
-        foreach (UnityEngine.Transform child in transform) {
-            UnityEngine.SpriteRenderer spriteRenderer = child.GetComponent<UnityEngine.SpriteRenderer>();
-            UnityEngine.Color color = spriteRenderer.color;
+        foreach (Transform child in transform) {
+            SpriteRenderer spriteRenderer = child.GetComponent<SpriteRenderer>();
+            Color color = spriteRenderer.color;
             color.a = alphaColor;
             spriteRenderer.color = color;
         }
     }
-    public void SetColor(UnityEngine.Color _newColor) {
-        foreach (UnityEngine.Transform child in transform) {
-            child.GetComponent<UnityEngine.SpriteRenderer>().color = _newColor;
+    public void SetColor(Color _newColor) {
+        foreach (Transform child in transform) {
+            child.GetComponent<SpriteRenderer>().color = _newColor;
         }
     }
 }

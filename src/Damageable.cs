@@ -1,20 +1,24 @@
-public class Damageable : Mirror.NetworkBehaviour {
-    [UnityEngine.SerializeField, Mirror.SyncVar(hook="OnHealthChange")]
+using Mirror;
+using System.Collections;
+using UnityEngine;
+
+public class Damageable : NetworkBehaviour {
+    [SerializeField, SyncVar(hook="OnHealthChange")]
     private int health;
-    [UnityEngine.SerializeField, Mirror.SyncVar] private System.Nullable<int> maxHealth;
-    private UnityEngine.ParticleSystem ps;
-    private UnityEngine.Animation anim;
-    [UnityEngine.SerializeField] private HealthBar myHealthBar;
-    public UnityEngine.SpriteRenderer markedCircle;
+    [SerializeField, SyncVar] private System.Nullable<int> maxHealth;
+    private ParticleSystem ps;
+    private Animation anim;
+    [SerializeField] private HealthBar myHealthBar;
+    public SpriteRenderer markedCircle;
     public string name;
     private void Start() {
         if (isClientOnly) {
             StartCoroutine(AddObjectToDamageable());
         }
-        anim = GetComponent<UnityEngine.Animation>();
-        ps = GetComponent<UnityEngine.ParticleSystem>();
+        anim = GetComponent<Animation>();
+        ps = GetComponent<ParticleSystem>();
     }
-    private System.Collections.IEnumerator AddObjectToDamageable() {
+    private IEnumerator AddObjectToDamageable() {
         while (!PlayerControler.localInstance) {
             yield return null;
         }
@@ -25,12 +29,12 @@ public class Damageable : Mirror.NetworkBehaviour {
             CmdSetUpHealth(_health);
         }
     }
-    [Mirror.Command]
+    [Command]
     private void CmdSetUpHealth(int _health) {
         maxHealth = _health;
         health = _health;
     }
-    [Mirror.Command(requiresAuthority = false)]
+    [Command(requiresAuthority = false)]
     public void CmdTakeDamage(int _damage) {
         health = health - _damage;
         if (health <= 0 && health + _damage > 0) {
@@ -38,7 +42,7 @@ public class Damageable : Mirror.NetworkBehaviour {
                 GetComponent<Headqueaters>().LostHeadqueaters();
                 return;
             }
-            Mirror.NetworkServer.Destroy(gameObject);
+            NetworkServer.Destroy(gameObject);
         }
     }
     public void OnHealthChange(int oldHealth, int newHealth) {

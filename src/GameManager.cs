@@ -1,4 +1,6 @@
-public class GameManager : UnityEngine.MonoBehaviour {
+using UnityEngine;
+
+public class GameManager : MonoBehaviour {
     public static GameManager instance;
     private void Awake() {
         instance = this;

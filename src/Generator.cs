@@ -1,4 +1,6 @@
-public class Generator : Mirror.NetworkBehaviour {
+using Mirror;
+
+public class Generator : NetworkBehaviour {
     public void AddGems(int _gems) {
         if (hasAuthority) {
             PlayerGameStats.localInstance.gemsAmout += _gems;

@@ -1,21 +1,25 @@
-public class HudManager : UnityEngine.MonoBehaviour {
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class HudManager : MonoBehaviour {
     public static HudManager instance;
-    public UnityEngine.UI.Text gemsAmout;
-    public UnityEngine.UI.Text unitAmout;
-    public UnityEngine.Animation noGemsAnim;
-    public UnityEngine.Animation unitLimitAnim;
-    public UnityEngine.Animation generatorLimtAnim;
-    [UnityEngine.Header("Ingame Menu")] public UnityEngine.GameObject menu;
-    public UnityEngine.GameObject gameFinished;
-    public UnityEngine.UI.Text gameFinishedText;
-    [UnityEngine.SerializeField] private System.Collections.Generic.List<UnityEngine.UI.Image> Buttons;
-    [UnityEngine.SerializeField] private UnityEngine.Color[] colors;
-    public UnityEngine.UI.Text[] savedUnitsAmout = new UnityEngine.UI.Text[3];
+    public Text gemsAmout;
+    public Text unitAmout;
+    public Animation noGemsAnim;
+    public Animation unitLimitAnim;
+    public Animation generatorLimtAnim;
+    [Header("Ingame Menu")] public GameObject menu;
+    public GameObject gameFinished;
+    public Text gameFinishedText;
+    [SerializeField] private List<Image> Buttons;
+    [SerializeField] private Color[] colors;
+    public Text[] savedUnitsAmout = new Text[3];
     private void Awake() {
         instance = this;
     }
     private void Start() {
-        foreach (UnityEngine.UI.Image button in Buttons) {
+        foreach (Image button in Buttons) {
             button.color = PlayerGameStats.localInstance.color;
         }
     }
@@ -47,11 +51,11 @@ public class HudManager : UnityEngine.MonoBehaviour {
         menu.SetActive(true);
         gameFinished.SetActive(true);
         gameFinishedText.text = _victory ? "! Victory !" : "! Defeat !";
-        gameFinishedText.color = _victory ? new UnityEngine.Color32(58, 164, 59, 255) : new UnityEngine.Color32(164, 81, 58, 255);
+        gameFinishedText.color = _victory ? new Color32(58, 164, 59, 255) : new Color32(164, 81, 58, 255);
     }
     public void DeactivateButtons() {
-        foreach (UnityEngine.UI.Image button in Buttons) {
-            button.GetComponent<UnityEngine.UI.Button>().interactable = false;
+        foreach (Image button in Buttons) {
+            button.GetComponent<Button>().interactable = false;
         }
     }
     public void ExitGame() {
