@@ -3,9 +3,9 @@ using System.Collections;
 using UnityEngine;
 
 public class Damageable : NetworkBehaviour {
-    [SerializeField, SyncVar(hook="OnHealthChange")]
+    [SerializeField, SyncVar(hook = nameof(OnHealthChange))]
     private int health;
-    [SerializeField, SyncVar] private System.Nullable<int> maxHealth;
+    [SerializeField, SyncVar] private int? maxHealth;
     private ParticleSystem ps;
     private Animation anim;
     [SerializeField] private HealthBar myHealthBar;
@@ -36,7 +36,7 @@ public class Damageable : NetworkBehaviour {
     }
     [Command(requiresAuthority = false)]
     public void CmdTakeDamage(int _damage) {
-        health = health - _damage;
+        health -= _damage;
         if (health <= 0 && health + _damage > 0) {
             if (GetComponent<Headqueaters>()) {
                 GetComponent<Headqueaters>().LostHeadqueaters();
@@ -48,7 +48,7 @@ public class Damageable : NetworkBehaviour {
     public void OnHealthChange(int oldHealth, int newHealth) {
         if (maxHealth.HasValue) {
             ps.Play();
-            myHealthBar.SetHealthBar((float)newHealth / (float)maxHealth.Value);
+            myHealthBar.SetHealthBar((float)newHealth / maxHealth.Value);
         }
     }
 }

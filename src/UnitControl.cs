@@ -30,7 +30,7 @@ public class UnitControl : NetworkBehaviour {
 
         if (hasAuthority) {
             patrolLine = GetComponent<LineRenderer>();
-            InvokeRepeating("AutoFindTarget", 0, 0.2f);
+            InvokeRepeating(nameof(AutoFindTarget), 0, 0.2f);
         }
     }
 
