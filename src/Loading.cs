@@ -15,11 +15,10 @@ public class Loading : MonoBehaviour {
     void Start() {
         distance = Screen.width * 0.05f;
         int index = 0;
-        foreach (Transform i in loadingCircle) {
+        foreach (Transform piece in loadingCircle) {
             float angle = index * (360.0f / loadingCircle.transform.childCount);
-            Vector3 src = ApplyRotationToVector(new Vector3(0, 1), angle);
-            Vector3 finalPos = i.transform.position +src * distance;
-            i.position = finalPos;
+            Vector3 dir = ApplyRotationToVector(new Vector3(0, 1), angle);
+            piece.position += dir * distance;
             index++;
         };
         StartCoroutine(LoadingAnim());
@@ -30,11 +29,11 @@ public class Loading : MonoBehaviour {
     }
 
     IEnumerator LoadingAnim() {
-        int _piecesAmout = 0;
+        int _pieceIndex = 0;
         while (true) {
-            if (GetComponent<Animation>().isPlaying) loadingCircle.transform.GetChild(_piecesAmout).GetComponent<Animation>().Play();
+            if (GetComponent<Animation>().isPlaying) loadingCircle.transform.GetChild(_pieceIndex).GetComponent<Animation>().Play();
             yield return new WaitForSeconds(0.1f);
-            _piecesAmout = (++_piecesAmout >= loadingCircle.transform.childCount) ? 0 : _piecesAmout;
+            _pieceIndex = (++_pieceIndex >= loadingCircle.transform.childCount) ? 0 : _pieceIndex;
         }
     }
 }

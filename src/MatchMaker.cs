@@ -148,9 +148,9 @@ public class MatchMaker : NetworkBehaviour
                 // Locking makes JoinGame refuse further players.
                 matches[i].locked = true;
 
-                foreach (GameObject playerIndex in matches[i].players)
+                foreach (GameObject playerObject in matches[i].players)
                 {
-                    var player = playerIndex.GetComponent<Player>();
+                    var player = playerObject.GetComponent<Player>();
 
                     turnManager.AddPlayer(player);
 

@@ -257,9 +257,9 @@ public class PlayerControler : NetworkBehaviour
             if (markedUnits.Count > 0)
             {
                 Clicker();
-                Vector3 vec3 = myCamera.ScreenToWorldPoint(Input.mousePosition);
-                vec3.z = 0;
-                MoveMarkedUnits(vec3);
+                Vector3 targetPosition = myCamera.ScreenToWorldPoint(Input.mousePosition);
+                targetPosition.z = 0;
+                MoveMarkedUnits(targetPosition);
 
             }
             ChangeMoveSate(MoveState.Move);
