@@ -11,7 +11,7 @@ public class LobbyTests : Worlds {
     static Player Copy(World client) => On(client, () => Get<Transform>(LobbyUI.instance, "playersUI").Cast<Transform>()
         .Select(t => Get<Player>(t.GetComponent<UIPlayer>(), "player")).First(p => !p.isLocalPlayer));
 
-    [Fact] // job 2
+    [Fact]
     public void LoadingLaysPiecesOnARingAndPlaysThemInTurn() {
         a = Game.Start("a");
         Step(12);
@@ -29,7 +29,7 @@ public class LobbyTests : Worlds {
         On(a, () => Assert.Contains(GameObject.Find("LoadingCircle").transform.Cast<Transform>(), piece => piece.GetComponent<Animation>().isPlaying));
     }
 
-    [Fact] // job 4
+    [Fact]
     public void NicknameIsCheckedShownOnEveryEntryAndKept() {
         Lobby();
         On(a, () => {
@@ -51,7 +51,7 @@ public class LobbyTests : Worlds {
         Assert.True(Until(() => MatchID(a) == "" && On(a, () => Player.localPlayer.nickname) == "Ann"));
     }
 
-    [Fact] // job 5
+    [Fact]
     public void HostOpensTheLobbyAndATakenIdIsRefused() {
         Connect();
         var id = Host(a);
@@ -76,7 +76,7 @@ public class LobbyTests : Worlds {
         Assert.Equal(2, On(server, () => MatchMaker.instance.matches.Count));
     }
 
-    [Fact] // job 6
+    [Fact]
     public void JoinIsCheckedOnTheClientAndTheServer() {
         Connect();
         foreach (var (id, message) in new[] { ("", "Please input a MatchID first"), ("AB", "too short"), ("ABCDEF", "too long") }) {
@@ -106,7 +106,7 @@ public class LobbyTests : Worlds {
         Assert.False(Logged(server, "Exception"));
     }
 
-    [Fact] // job 7
+    [Fact]
     public void ColourArrowsAndTeamButtonChangeTheEntryEverywhere() {
         Lobby();
         UIPlayer Own(World c) => On(c, () => Player.localPlayer.myUIPrefab);
@@ -127,7 +127,7 @@ public class LobbyTests : Worlds {
         });
     }
 
-    [Fact] // job 8
+    [Fact]
     public void RoomCountAndStartButtonFollowTheTeams() {
         Lobby();
         Assert.True(Until(() => On(a, () => Get<Text>(LobbyUI.instance, "PlayersInRoomText").text) == "2/4"));
@@ -139,7 +139,7 @@ public class LobbyTests : Worlds {
 
     static string[] Chat(World client) => On(client, () => Get<System.Collections.Generic.List<Text>>(ChatManager.instance, "messageList").Select(t => t.text).ToArray());
 
-    [Fact] // job 9
+    [Fact]
     public void ChatReachesTheMatchOnly() {
         Lobby();
         var c = Game.Start("c");
@@ -159,7 +159,7 @@ public class LobbyTests : Worlds {
         Assert.EndsWith("] [System]: note", Chat(b)[1]);
     }
 
-    [Fact] // job 9
+    [Fact]
     public void ChatKeepsTheLastHundredMessages() {
         Connect();
         On(a, () => {
@@ -171,7 +171,7 @@ public class LobbyTests : Worlds {
         Assert.Equal(100, On(a, () => Get<GameObject>(ChatManager.instance, "chatPanel").transform.childCount));
     }
 
-    [Fact] // job 10
+    [Fact]
     public void LeavingFreesTheEntryAndColourAndPassesTheHost() {
         var id = Lobby();
         var c = Game.Start("c");
@@ -188,7 +188,7 @@ public class LobbyTests : Worlds {
         Assert.True(Until(() => On(server, () => MatchMaker.instance.matchIDs.Count == 0 && MatchMaker.instance.matches.Count == 0)));
     }
 
-    [Fact] // job 11
+    [Fact]
     public void StartCountsDownLocksAndLoadsTheMatch() {
         var id = Lobby();
         On(a, () => LobbyUI.instance.BeginGame());

@@ -10,7 +10,7 @@ public class MatchTests : Worlds {
     static UnitControl[] Units(World client, string tag) => On(client, () => Object.FindObjectsOfType<UnitControl>().Where(u => u.CompareTag(tag)).ToArray());
     static T[] All<T>(World client) where T : Object => On(client, () => Object.FindObjectsOfType<T>());
 
-    [Fact] // job 12
+    [Fact]
     public void SetupPlacesCameraHeadquartersAndGenerators() {
         Match();
         On(b, () => {
@@ -31,7 +31,7 @@ public class MatchTests : Worlds {
         }
     }
 
-    [Fact] // job 13
+    [Fact]
     public void KeysAndButtonsBuyUnitsAndGenerators() {
         Match();
         Press(a, KeyCode.Q);
@@ -67,7 +67,7 @@ public class MatchTests : Worlds {
         Assert.True(Until(() => Units(client, tag).Length == count && Units(client, tag).All(u => u.unit)));
     }
 
-    [Fact] // job 14
+    [Fact]
     public void BoxAndClickSelectGroupsAndHover() {
         Match();
         Buy(a, KeyCode.Q, 2, "Team_1");
@@ -98,7 +98,7 @@ public class MatchTests : Worlds {
         Assert.All(Units(a, "Team_1"), u => Assert.True(Get<LineRenderer>(u, "lineRenderer").enabled));
     }
 
-    [Fact] // job 15
+    [Fact]
     public void OrdersMovePatrolAndStopUnits() {
         Match();
         Buy(a, KeyCode.Q, 2, "Team_1");
@@ -125,7 +125,7 @@ public class MatchTests : Worlds {
         On(a, () => Assert.Equal(MoveState.Patrol, Get<MoveState>(Controller, "moveState")));
     }
 
-    [Fact] // job 16
+    [Fact]
     public void UnitsFightAndTheLoserIsGoneEverywhere() {
         Match();
         Buy(b, KeyCode.Q, 1, "Team_2");
@@ -141,7 +141,7 @@ public class MatchTests : Worlds {
         Assert.Empty(Units(a, "Team_2"));
     }
 
-    [Fact] // job 17
+    [Fact]
     public void OwnUnitsCaptureAGeneratorThatThenPaysTheirOwner() {
         Match();
         Buy(a, KeyCode.Q, 6, "Team_1");
@@ -159,7 +159,7 @@ public class MatchTests : Worlds {
 
     static string Finished(World client) => On(client, () => HudManager.instance.gameFinished.activeSelf ? HudManager.instance.gameFinishedText.text : null);
 
-    [Fact] // job 18
+    [Fact]
     public void LosingTheHeadquartersEndsTheMatch() {
         Match();
         Buy(b, KeyCode.Q, 1, "Team_2");
@@ -174,7 +174,7 @@ public class MatchTests : Worlds {
         Assert.Empty(Units(b, "Team_2"));
     }
 
-    [Fact] // jobs 18, 19
+    [Fact]
     public void LeavingMidMatchLetsTheOtherWinAndReturnsToTheMenu() {
         Match();
         On(b, () => HudManager.instance.SetMenu(true));
@@ -187,7 +187,7 @@ public class MatchTests : Worlds {
         Assert.DoesNotContain(All<Headqueaters>(a), h => h.CompareTag("Team_2"));
     }
 
-    [Fact] // job 20
+    [Fact]
     public void CameraScrollsWithArrowsAndWheelWithinBounds() {
         Match();
         float Y() => On(a, () => Get<Camera>(Controller, "myCamera").transform.position.y);
@@ -203,7 +203,7 @@ public class MatchTests : Worlds {
         Assert.Equal(-90f, Y());
     }
 
-    [Fact] // job 13
+    [Fact]
     public void UnitAndGeneratorLimitsPlayTheirAnimations() {
         Match();
         Buy(a, KeyCode.Q, 1, "Team_1");
@@ -222,7 +222,7 @@ public class MatchTests : Worlds {
         On(a, () => Assert.Equal((10000 - 900, true), (Gems, HudManager.instance.generatorLimtAnim.isPlaying)));
     }
 
-    [Fact] // job 17
+    [Fact]
     public void CapturePointsRiseForTheCapturerAndFallForTheOwner() {
         Match();
         On(server, () => {

@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 public class StartTests : Worlds {
-    [Fact] // job 1
+    [Fact]
     public void ClientConnectsAndReachesTheLobby() {
         Connect();
         On(a, () => {
@@ -15,7 +15,7 @@ public class StartTests : Worlds {
         Assert.True(Logged(a, "--- Client Build ---"));
     }
 
-    [Fact] // job 1
+    [Fact]
     public void WithoutServerTheClientOffersToJoinAgain() {
         a = Game.Start("a");
         Assert.True(Until(() => On(a, () => GameObject.Find("JoinButton") != null)));
@@ -28,7 +28,7 @@ public class StartTests : Worlds {
         Assert.True(Until(() => Connected(a)));
     }
 
-    [Fact] // job 1
+    [Fact]
     public void ExitQuits() {
         a = Game.Start("a");
         Step(2);
@@ -36,7 +36,7 @@ public class StartTests : Worlds {
         Assert.True(a.quit);
     }
 
-    [Fact] // job 3
+    [Fact]
     public void ServerBuildServesTheLobby() {
         server = Game.Start("server", batchMode: true);
         Step(5);
@@ -48,7 +48,7 @@ public class StartTests : Worlds {
         });
     }
 
-    [Fact] // job 21
+    [Fact]
     public void VolumeFollowsTheSliderAndMusicMutes() {
         Connect();
         On(a, () => {
