@@ -27,12 +27,12 @@ public class CaptureGenerator : NetworkBehaviour {
         }
         capturePoints = capturePoints < 0f ? 0f : capturePoints;
         if (capturePoints >= 100f) {
-            CmdSetUpGenerator(_color, _owner);
+            ServerSetUpGenerator(_color, _owner);
         }
         RpcSetUpLineRenderer(capturePoints);
     }
     [Server]
-    private void CmdSetUpGenerator(Color _col, PlayerGameStats _owner) {
+    private void ServerSetUpGenerator(Color _col, PlayerGameStats _owner) {
         owner = _owner;
         capturePoints = 0f;
         RpcSetUpGenerator(_col, _owner);
